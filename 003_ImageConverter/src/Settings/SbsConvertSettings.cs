@@ -1,0 +1,10 @@
+namespace ImageConverter.Settings
+{
+    /// <summary>
+    /// Holds Depth and nothing else.
+    /// </summary>
+    public class SbsConvertSettings
+    {
+        public int Depth { get; set; }
+    }
+}
