@@ -32,7 +32,7 @@ namespace VbCommon.Discovery
         public string GetGeneratedOutputDirectory(string projectPath, string inputDirectory)
         {
             string resourceDirectory = System.IO.Path.Combine(projectPath, ResourceDirectoryName);
-            var remainder= inputDirectory.Replace(resourceDirectory, "").Trim(new char[] { '\\' });
+            var remainder= inputDirectory.Replace(resourceDirectory, "").Trim(new char[] { '\\', '/' });
             
             return System.IO.Path.Combine(projectPath, GeneratedDirectoryName, remainder);
         }

@@ -8,7 +8,7 @@ using VbCommon;
 
 namespace ImageConverter.Generators
 {
-    abstract class BaseCharSetGenerator
+    public abstract class BaseCharSetGenerator
     {
         private readonly ImageConfigLoader _imageConfigLoader;
         private readonly ConfiguredImageConverter _configuredImageConverter;
@@ -25,8 +25,13 @@ namespace ImageConverter.Generators
         /// </summary>
         protected ImageFrame[] GetRedscaleImageFrames(string path)
         {
-            var bmp = ImageUtil.GetBitmapWithoutLock(path);
             var imageConfig = _imageConfigLoader.Load(path);
+            return GetRedscaleImageFrames(path, imageConfig);
+        }
+
+        protected ImageFrame[] GetRedscaleImageFrames(string path, ImageConversionConfig imageConfig)
+        {
+            var bmp = ImageUtil.GetBitmapWithoutLock(path);
             return _configuredImageConverter.Convert(bmp, imageConfig).Select(x => x.ConvertedBitmap).ToArray();
         }
 

@@ -27,9 +27,10 @@ namespace ImageConverter.Converter.ImageConverters
             for (int i = 0; i < frameCount; i++)
             {
                 ImageUtil.SelectActiveFrame(sourceImage, i);
-                // Cloned while frame i is selected, so each ImageFrame keeps its own bitmap
-                // instead of the source, which is reselected on every pass.
-                System.Drawing.Bitmap cloned = (System.Drawing.Bitmap) sourceImage.Clone();
+                // Copied while frame i is selected, so each ImageFrame keeps its own bitmap
+                // instead of the source, which is reselected on every pass. Mono's Clone() would
+                // copy all frames and fall back to frame 0, so the selected frame is drawn instead.
+                System.Drawing.Bitmap cloned = new System.Drawing.Bitmap(sourceImage);
                 // Integer math: a delay of 40 gives 40 * 10 / 40 = 10, and any value below 4
                 // becomes 0.
                 int delay = ImageUtil.GetFrameDelay(sourceImage, i) * 10 / 40;
