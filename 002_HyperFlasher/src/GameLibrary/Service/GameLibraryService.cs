@@ -54,6 +54,16 @@ namespace HyperFlasher.GameLibrary.Service
             return _gameRepository.GetGame(id);
         }
 
+        public IList<Game> GetAllGames()
+        {
+            return _gameRepository.GetAllGames();
+        }
+
+        public Game AddOrUpdateGame(Game game)
+        {
+            return _gameRepository.AddOrUpdateGame(game);
+        }
+
         private Game GetGameBySerialIfNeeded(byte[] gameBytes, Game game)
         {
             if (game == null)

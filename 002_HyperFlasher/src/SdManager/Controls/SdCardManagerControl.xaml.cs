@@ -139,14 +139,14 @@ namespace HyperFlasher.SdManager.Controls
         private void RefreshSdManagerVisibility()
         {
             // Each panel shows for exactly one state, except the drive selection panel, which
-            // shows for every state other than NotConnected.
+            // shows for every state other than NotPresent.
             SdCardState sdCardState = _sdCardService.GetSdCardState(_currentDriveInfo);
-            StackPanelNoSdWarning.Visibility     = sdCardState == SdCardState.NotConnected ? Visibility.Visible : Visibility.Collapsed;
+            StackPanelNoSdWarning.Visibility     = sdCardState == SdCardState.NotPresent ? Visibility.Visible : Visibility.Collapsed;
             StackPanelFormatSdCard.Visibility    = sdCardState == SdCardState.NotFormatted ? Visibility.Visible : Visibility.Collapsed;
             ButtonSetupSdCard.Visibility         = sdCardState == SdCardState.NotInitialized ? Visibility.Visible : Visibility.Collapsed;
             GameSelectorControl.Visibility       = sdCardState == SdCardState.Initialized ? Visibility.Visible : Visibility.Collapsed;
             StackPanelGameInfo.Visibility        = sdCardState == SdCardState.Initialized ? Visibility.Visible : Visibility.Collapsed;
-            StackPanelSdCardSelection.Visibility = sdCardState != SdCardState.NotConnected ? Visibility.Visible : Visibility.Collapsed;
+            StackPanelSdCardSelection.Visibility = sdCardState != SdCardState.NotPresent ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void ComboBoxSdCards_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

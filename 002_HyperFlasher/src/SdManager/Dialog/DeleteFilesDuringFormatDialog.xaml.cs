@@ -1,7 +1,6 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using HyperFlasher.Common.Logging;
 using HyperFlasher.Common.Util;
 using HyperFlasher.Properties;
 
@@ -25,7 +24,7 @@ public partial class DeleteFilesDuringFormatDialog
 
     public void SetData(DriveInfo driveInfo)
     {
-        TextBlockFormatWarning.Text = string.Format(Resources.Text_SdContainsFilesWarning, driveInfo.Name);
+        TextBlockFormatWarning.Text = string.Format(Properties.Resources.Text_SdContainsFilesWarning, driveInfo.Name);
     }
 
     private void DeleteFilesDuringFormatDialog_OnLoaded(object sender, RoutedEventArgs e)

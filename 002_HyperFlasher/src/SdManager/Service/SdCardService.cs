@@ -132,7 +132,7 @@ namespace HyperFlasher.SdManager.Service
         {
             // Relative path, so it resolves against the process working directory; a missing
             // default is skipped without error.
-            var defaultFilePath = Path.Combine("Resources\\Defaults", fileName);
+            var defaultFilePath = Path.Combine("Resources", "Defaults", fileName);
 
             var targetPath = Path.Combine(targetDirectory, fileName);
 

@@ -59,7 +59,7 @@ namespace HyperFlasher.SdManager.Service
                 }
             }
 
-            return _gameLibraryService.GetGame(game.Id);
+            return _gameLibraryService.GetGameById(game.Id);
         }
 
         private Game SyncLabelToGameLibrary(string romPath, DriveInfo driveInfo, Game game)
@@ -76,7 +76,7 @@ namespace HyperFlasher.SdManager.Service
                 }
             }
 
-            return _gameLibraryService.GetGame(game.Id);
+            return _gameLibraryService.GetGameById(game.Id);
         }
 
         private Game SyncIconToGameLibrary(string romPath, DriveInfo driveInfo, Game game)
@@ -92,7 +92,7 @@ namespace HyperFlasher.SdManager.Service
                 }
             }
 
-            return _gameLibraryService.GetGame(game.Id);
+            return _gameLibraryService.GetGameById(game.Id);
         }
 
         private Game SyncRomToGameLibrary(string romPath)

@@ -25,18 +25,18 @@ namespace HyperFlasher.General.About.Dialog
 
         private void SetThunderstruckInfo()
         {
-            TextBlockUtil.AddTextWithHyperlink(Resources.Text_Patreon, "https://www.patreon.com/exampleprojects", "Patreon", TextBlockHyperThunderstruckInfo);
+            TextBlockUtil.AddTextWithHyperlink(Properties.Resources.Text_Patreon, "https://www.patreon.com/exampleprojects", "Patreon", TextBlockHyperThunderstruckInfo);
         }
 
         private void SetHyperFlashInfo()
         {
-            TextBlockUtil.AddTextWithHyperlink(Resources.Text_HF32Info, "https://hyperflash-info.example/index.php/hyperflash32/", "hyperflash-info.example", TextBlockHyperFlasherInfo);
+            TextBlockUtil.AddTextWithHyperlink(Properties.Resources.Text_HF32Info, "https://hyperflash-info.example/index.php/hyperflash32/", "hyperflash-info.example", TextBlockHyperFlasherInfo);
         }
 
         private void SetVersion()
         {
             // With a null Version, the text holds only the prefix and the build postfix.
-            TextBlockVersion.Text = Resources.Text_Version + Assembly.GetExecutingAssembly().GetName().Version?.ToString()
+            TextBlockVersion.Text = Properties.Resources.Text_Version + Assembly.GetExecutingAssembly().GetName().Version?.ToString()
                 + BuildTypeUtil.GetVersionPostfix();
         }
 

@@ -32,7 +32,7 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
 
         private void StartApplicationUpdate()
         {
-            TextBlockStatus.Text = Resources.Text_Status + Resources.Text_CheckingForUpdates;
+            TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_CheckingForUpdates;
 
             // The check runs asynchronously, and its result arrives through CheckForUpdateEvent.
             string updateAddress = GetUpdateAddress();
@@ -90,8 +90,8 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
 
             ButtonUpdateApplication.IsEnabled = true;
             // Shows the offered version and then the installed version.
-            TextBlockStatus.Text = Resources.Text_Status +
-                                   string.Format(Resources.Text_NewVersionAvailable,
+            TextBlockStatus.Text = Properties.Resources.Text_Status +
+                                   string.Format(Properties.Resources.Text_NewVersionAvailable,
                                                  args.CurrentVersion,
                                                  args.InstalledVersion);
         }
@@ -100,7 +100,7 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
         {
             UpdateSpinner.IsEnabled = false;
             ButtonUpdateApplication.IsEnabled = false;
-            TextBlockStatus.Text = Resources.Text_Status + Resources.Text_NoUpdateAvailable;
+            TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_NoUpdateAvailable;
         }
 
         private void ButtonUpdateApplication_OnClick(object sender, RoutedEventArgs e)
@@ -109,7 +109,7 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
             {
                 UpdateSpinner.IsEnabled = true;
                 ButtonUpdateApplication.IsEnabled = false;
-                TextBlockStatus.Text = Resources.Text_Status + Resources.Text_DownloadingUpdate;
+                TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_DownloadingUpdate;
                 ExecuteUpdate();
             }
         }
@@ -127,7 +127,7 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
             catch (Exception)
             {
                 // A failed download or install start only sets this status text.
-                TextBlockStatus.Text = Resources.Text_Status + Resources.Text_UpdateFailed;
+                TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_UpdateFailed;
             }
         }
     }

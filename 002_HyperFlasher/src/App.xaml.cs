@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace HyperFlasher
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace HyperFlasher.Common.Constants
+{
+    public class FileExtensions
+    {
+        public const string BuildLabelExtension = ".label";
+    }
+}

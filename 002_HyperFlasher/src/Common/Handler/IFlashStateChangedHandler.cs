@@ -1,0 +1,9 @@
+using HyperFlasher.Common.Model;
+
+namespace HyperFlasher.Common.Handler
+{
+    public interface IFlashStateChangedHandler
+    {
+        void OnFlashSateChanged(FirmwareUpdateState updateState);
+    }
+}

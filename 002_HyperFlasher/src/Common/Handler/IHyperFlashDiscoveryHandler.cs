@@ -1,0 +1,9 @@
+namespace HyperFlasher.Common.Handler
+{
+    public interface IHyperFlashDiscoveryHandler
+    {
+        void OnHyperFlashFound(string comPort);
+
+        void OnHyperFlashNotFound();
+    }
+}

@@ -1,0 +1,7 @@
+namespace HyperFlasher.Common.Handler
+{
+    public interface ISerialDataReceivedHandler
+    {
+        void HandleDataReceived(string data);
+    }
+}

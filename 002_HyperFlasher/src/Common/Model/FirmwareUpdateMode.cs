@@ -1,0 +1,11 @@
+namespace HyperFlasher.Common.Model
+{
+    public enum FirmwareUpdateMode
+    {
+        Idle,
+        Check,
+        Update,
+        UpdateAnyway,
+        UpdateFromFile
+    }
+}

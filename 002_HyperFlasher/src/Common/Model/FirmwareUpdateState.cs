@@ -1,0 +1,20 @@
+namespace HyperFlasher.Common.Model
+{
+    public enum FirmwareUpdateState
+    {
+        Idle,
+        SearchingForHyperFlash,
+        FoundHyperFlash,
+        NoHyperFlashFound,
+        AlreadyUpToDate,
+        NoVersionFoundOnline,
+        NewerVersionFoundOnline,
+        DownloadingFirmware,
+        DownloadFailed,
+        InitializingFlash,
+        Flashing,
+        VerifyingFlash,
+        FlashSuccessful,
+        FlashFailed
+    }
+}

@@ -1,0 +1,10 @@
+namespace HyperFlasher.Common.Model
+{
+    public enum LogType
+    {
+        None,
+        Warning,
+        Error,
+        Success
+    }
+}

@@ -1,0 +1,7 @@
+namespace HyperFlasher.SdManager.Handler
+{
+    public interface IAddNewIconHandler
+    {
+        void AddNewIcon(byte[] iconBytes);
+    }
+}

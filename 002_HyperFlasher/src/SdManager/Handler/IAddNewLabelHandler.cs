@@ -1,0 +1,7 @@
+namespace HyperFlasher.SdManager.Handler
+{
+    public interface IAddNewLabelHandler
+    {
+        void AddNewLabel(byte[] labelBytes);
+    }
+}

@@ -1,0 +1,7 @@
+namespace HyperFlasher.SdManager.Handler
+{
+    public interface IChangeIconHandler
+    {
+        void ChangeCurrentIcon(byte[] iconBytes);
+    }
+}

@@ -1,0 +1,7 @@
+namespace HyperFlasher.SdManager.Handler
+{
+    public interface IChangeLabelHandler
+    {
+        void ChangeCurrentLabel(byte[] labelBytes);
+    }
+}

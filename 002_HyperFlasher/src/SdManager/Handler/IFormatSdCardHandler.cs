@@ -1,0 +1,9 @@
+namespace HyperFlasher.SdManager.Handler
+{
+    public interface IFormatSdCardHandler
+    {
+        void HandleFormattingDone();
+
+        void HandleFormattingCanceled();
+    }
+}
