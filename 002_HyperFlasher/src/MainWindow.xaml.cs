@@ -1,5 +1,4 @@
 using System.Windows;
-using HyperFlasher.Common.Util;
 using HyperFlasher.Common.Window;
 using HyperFlasher.General.About.Dialog;
 using HyperFlasher.General.ApplicationUpdate.Window;
@@ -19,7 +18,6 @@ namespace HyperFlasher
         public MainWindow()
         {
             InitializeComponent();
-            Title += BuildTypeUtil.GetVersionPostfix();
 
             _logWindow = new LogWindow { Title = "Log" };
             FirmwareManagerControl.SetLogHandler(_logWindow);

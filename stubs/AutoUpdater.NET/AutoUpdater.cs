@@ -86,6 +86,6 @@ namespace AutoUpdaterDotNET
         public bool IsUpdateAvailable { get; set; }
         public Version CurrentVersion { get; set; }
         public Version InstalledVersion { get; set; }
-        public string DownloadURL { get; set; }
+        internal string DownloadURL { get; set; }
     }
 }
