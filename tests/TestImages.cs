@@ -27,10 +27,7 @@ namespace HyperFlasher.Tests
         /// </summary>
         public static Bitmap Make(int width, int height, params (int X, int Y, int Value)[] pixels)
         {
-            var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
-            for (var y = 0; y < height; y++)
-                for (var x = 0; x < width; x++)
-                    bitmap.SetPixel(x, y, Color.Black);
+            var bitmap = Filled(width, height, (x, y) => Color.Black);
             foreach (var p in pixels)
                 bitmap.SetPixel(p.X, p.Y, Color.FromArgb(p.Value, p.Value, p.Value));
             return bitmap;

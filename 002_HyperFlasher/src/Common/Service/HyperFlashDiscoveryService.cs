@@ -114,12 +114,13 @@ namespace HyperFlasher.Common.Service
         /// </summary>
         private static string GetVersionFromReply(string reply)
         {
-            if (reply.IndexOf("HyperFlash", StringComparison.OrdinalIgnoreCase) < 0)
+            var nameIndex = reply.IndexOf("HyperFlash", StringComparison.OrdinalIgnoreCase);
+            if (nameIndex < 0)
             {
                 return null;
             }
 
-            var match = VersionPattern.Match(reply.Substring(reply.IndexOf("HyperFlash", StringComparison.OrdinalIgnoreCase) + "HyperFlash".Length));
+            var match = VersionPattern.Match(reply, nameIndex + "HyperFlash".Length);
             return match.Success ? match.Value : null;
         }
 
