@@ -38,20 +38,27 @@ namespace ImageExample
             var discovery = new DirectoryDiscovery();
             var converter = new VbImageConverter();
             var imagesRoot = discovery.GetResourceImageRootDirectory(projectPath);
+            var fontsRoot = discovery.GetResourceFontRootDirectory(projectPath);
 
-            // OneBigCharset gathers the whole tree into one charset; the other two read one folder.
-            converter.GenerateCodeFilesForDirectory(imagesRoot, discovery.GetGeneratedImageRootDirectory(projectPath), CharSetGeneratorType.OneBigCharset);
-            foreach (var directory in FileUtil.GetAllSubDirectories(imagesRoot))
+            if (Directory.Exists(imagesRoot))
             {
-                converter.GenerateCodeFilesForDirectory(directory, discovery.GetGeneratedOutputDirectory(projectPath, directory),
-                    CharSetGeneratorType.OnlyCharSet, CharSetGeneratorType.BgMapAndCharSet);
+                // OneBigCharset gathers the whole tree into one charset; the other two read one folder.
+                converter.GenerateCodeFilesForDirectory(imagesRoot, discovery.GetGeneratedImageRootDirectory(projectPath), CharSetGeneratorType.OneBigCharset);
+                foreach (var directory in FileUtil.GetAllSubDirectories(imagesRoot))
+                {
+                    converter.GenerateCodeFilesForDirectory(directory, discovery.GetGeneratedOutputDirectory(projectPath, directory),
+                        CharSetGeneratorType.OnlyCharSet, CharSetGeneratorType.BgMapAndCharSet);
+                }
             }
 
-            var fontCharSetGenerator = new FontCharSetGenerator();
-            // The font type comes from the output folder's name, such as "8x16_full".
-            foreach (var font in new ImageLocater().LocateInDirectory(discovery.GetResourceFontRootDirectory(projectPath), true))
+            if (Directory.Exists(fontsRoot))
             {
-                fontCharSetGenerator.ConvertToFontCharSet(discovery.GetGeneratedOutputDirectory(projectPath, Path.GetDirectoryName(font)), font);
+                var fontCharSetGenerator = new FontCharSetGenerator();
+                // The font type comes from the output folder's name, such as "8x16_full".
+                foreach (var font in new ImageLocater().LocateInDirectory(fontsRoot, true))
+                {
+                    fontCharSetGenerator.ConvertToFontCharSet(discovery.GetGeneratedOutputDirectory(projectPath, Path.GetDirectoryName(font)), font);
+                }
             }
         }
 

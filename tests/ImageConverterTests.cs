@@ -63,7 +63,7 @@ namespace HyperFlasher.Tests
             {
                 var frame0 = new int[64]; frame0[0] = 1;
                 var frame1 = new int[64]; frame1[7] = 1;
-                var gif = TestImages.SaveGif(folder.File("images", "sub", "walk.gif"), 8, 8, (frame0, 40), (frame1, 80));
+                var gif = TestImages.SaveGif(folder.File("images", "sub", "walk.gif"), 8, 8, true, (frame0, 40), (frame1, 80));
                 new ImageConfigSaver().Save(new ImageConversionConfig { CharSetGeneratorType = CharSetGeneratorType.OneBigCharset }, gif);
                 SaveWithConfig(TestImages.Make(8, 8), folder.File("images", "sky.bmp"), CharSetGeneratorType.OneBigCharset);
 
@@ -182,7 +182,7 @@ namespace HyperFlasher.Tests
         {
             using (var folder = new TempFolder())
             {
-                var gif = TestImages.SaveGif(folder.File("anim.gif"), 8, 8, (new int[64], 40), (Enumerable.Repeat(1, 64).ToArray(), 8));
+                var gif = TestImages.SaveGif(folder.File("anim.gif"), 8, 8, false, (new int[64], 40), (Enumerable.Repeat(1, 64).ToArray(), 8));
 
                 var results = new ConfiguredImageConverter().Convert(ImageUtil.GetBitmapWithoutLock(gif), new ImageConversionConfig());
 

@@ -50,18 +50,21 @@ namespace HyperFlasher.Tests
         }
 
         /// <summary>
-        /// Writes a black and white GIF89a, one frame per array of 0/1 pixels, each with its
-        /// delay in hundredths of a second. The LZW stream sends a clear code before every two
-        /// pixels, so every code stays 3 bits wide.
+        /// Writes a black and white GIF89a, with a loop count block when asked, one frame per array
+        /// of 0/1 pixels, each with its delay in hundredths of a second. The LZW stream sends a clear
+        /// code before every two pixels, so every code stays 3 bits wide.
         /// </summary>
-        public static string SaveGif(string path, int width, int height, params (int[] Pixels, int Delay)[] frames)
+        public static string SaveGif(string path, int width, int height, bool loop, params (int[] Pixels, int Delay)[] frames)
         {
             var gif = new List<byte>();
             gif.AddRange(System.Text.Encoding.ASCII.GetBytes("GIF89a"));
             gif.AddRange(new byte[] { (byte)width, 0, (byte)height, 0, 0x80, 0, 0, 0, 0, 0, 255, 255, 255 });
-            gif.AddRange(new byte[] { 0x21, 0xFF, 11 });
-            gif.AddRange(System.Text.Encoding.ASCII.GetBytes("NETSCAPE2.0"));
-            gif.AddRange(new byte[] { 3, 1, 0, 0, 0 });
+            if (loop)
+            {
+                gif.AddRange(new byte[] { 0x21, 0xFF, 11 });
+                gif.AddRange(System.Text.Encoding.ASCII.GetBytes("NETSCAPE2.0"));
+                gif.AddRange(new byte[] { 3, 1, 0, 0, 0 });
+            }
             foreach (var frame in frames)
             {
                 gif.AddRange(new byte[] { 0x21, 0xF9, 4, 0, (byte)frame.Delay, (byte)(frame.Delay >> 8), 0, 0 });

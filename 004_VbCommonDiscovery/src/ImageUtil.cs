@@ -9,8 +9,8 @@ using System.Windows.Media.Imaging;
 namespace VbCommon
 {
     /// <summary>
-    /// Bitmap helpers shared by the converters. Frame helpers work on the time dimension of GIFs;
-    /// any other image counts as one frame.
+    /// Bitmap helpers shared by the converters. Frame helpers work on the image's own first frame
+    /// dimension: GDI+ lists a GIF under time, libgdiplus a GIF without a loop count under page.
     /// </summary>
     public static class ImageUtil
     {
@@ -39,19 +39,14 @@ namespace VbCommon
 
         public static int GetFrameCount(Bitmap bitmap)
         {
-            if (bitmap.FrameDimensionsList.Contains(FrameDimension.Time.Guid))
-            {
-                return bitmap.GetFrameCount(FrameDimension.Time);
-            }
-
-            return 1;
+            return bitmap.GetFrameCount(new FrameDimension(bitmap.FrameDimensionsList[0]));
         }
 
         public static void SelectActiveFrame(Bitmap bitmap, int index)
         {
             if (GetFrameCount(bitmap) > 1)
             {
-                bitmap.SelectActiveFrame(FrameDimension.Time, index);
+                bitmap.SelectActiveFrame(new FrameDimension(bitmap.FrameDimensionsList[0]), index);
             }
         }
 
