@@ -78,7 +78,7 @@ namespace HyperFlasher.Tests
                 Assert.Contains("if(animation_walk_counter==0){\n\t\tif (animation_walk_first == 0) bgmap_walk_1Unload();\n\t\tbgmap_walk_0LoadToWorld(bgMap, world);", animation);
                 // Delays of 40 and 80 hundredths become 10 and 20 ticks.
                 Assert.Contains("else if(animation_walk_counter==10){\n\t\tbgmap_walk_0Unload();\n\t\tbgmap_walk_1LoadToWorld(bgMap, world);", animation);
-                Assert.Contains("if(animation_walk_counter!=30)", animation);
+                Assert.Contains("if(animation_walk_counter!=29)", animation);
                 Assert.False(File.Exists(folder.File("out", "animation_sky.c")));
             }
         }
@@ -95,6 +95,11 @@ namespace HyperFlasher.Tests
                 new VbImageConverter().GenerateCodeFilesForDirectory(folder.File("in"), folder.File("out"), CharSetGeneratorType.OnlyCharSet);
 
                 Assert.Equal(new[] { "charset_a.c", "charset_a.h" }, Directory.GetFiles(folder.File("out")).Select(Path.GetFileName).OrderBy(x => x));
+
+                // With no allowed types, a OneBigCharset image that lies only in a subfolder is found.
+                SaveWithConfig(TestImages.Make(8, 8), folder.File("tree", "sub", "d.bmp"), CharSetGeneratorType.OneBigCharset);
+                new VbImageConverter().GenerateCodeFilesForDirectory(folder.File("tree"), folder.File("all"));
+                Assert.True(File.Exists(folder.File("all", "charset_bfc.c")));
             }
         }
 

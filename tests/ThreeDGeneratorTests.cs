@@ -11,7 +11,7 @@ namespace HyperFlasher.Tests
     {
         // Depth 85 of 255 with the default 12 pixels gives a shift of 4.
         private static Bitmap Image() => TestImages.Make(40, 2, (20, 0, 255));
-        private static Bitmap Depth() => TestImages.Filled(40, 2, (x, y) => Color.FromArgb(85, 85, 85));
+        private static Bitmap Depth(int width = 40) => TestImages.Filled(width, 2, (x, y) => Color.FromArgb(85, 85, 85));
         private static c_3DGenerator Generator(bool swap = false) => new c_3DGenerator { Smoothing = false, SwapRightLeft = swap };
 
         [Fact]
@@ -24,6 +24,11 @@ namespace HyperFlasher.Tests
             Assert.Equal(0, generator.Anaglyph.GetPixel(24, 0).G);
             Assert.Equal(255, generator.Anaglyph.GetPixel(16, 0).G);
             Assert.Equal(0, generator.Anaglyph.GetPixel(16, 0).R);
+
+            // Width 41 pads each row to 124 bytes; the rightward shift still moves whole pixels.
+            var padded = Generator();
+            Assert.True(padded.GenerateAnaglyph(TestImages.Make(41, 2, (20, 1, 255)), Depth(41)));
+            Assert.Equal(255, padded.Anaglyph.GetPixel(24, 1).R);
 
             using (var folder = new TempFolder())
             {
@@ -42,6 +47,10 @@ namespace HyperFlasher.Tests
 
             Assert.Equal(255, generator.Stereoscopic_RightChannel.GetPixel(24, 0).B);
             Assert.Equal(255, generator.Stereoscopic_LeftChannel.GetPixel(16, 0).B);
+            // In a padded row a pixel with its own depth lands whole, colour channels in place.
+            var padded = Generator();
+            Assert.True(padded.GenerateStereoscopic(TestImages.Filled(41, 2, (x, y) => x == 20 && y == 1 ? Color.Blue : Color.Black), TestImages.Make(41, 2, (20, 1, 85))));
+            Assert.Equal(Color.Blue.ToArgb(), padded.Stereoscopic_RightChannel.GetPixel(24, 1).ToArgb());
             var sideBySide = generator.Stereoscopic_SideBySide;
             Assert.Equal(80, sideBySide.Width);
             Assert.Equal(255, sideBySide.GetPixel(16, 0).R);

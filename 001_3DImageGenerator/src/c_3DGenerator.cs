@@ -186,10 +186,10 @@ namespace _3DImageGenerator
                         int j;
                         for (j = 0; j <= DepthMap.Height - 1; j++)
                         {
-                            // IntPrt2 starts maxDisplacement pixels in from the end of the padded
-                            // row and walks left, 3 bytes per step. IntPrt1 starts at column
-                            // maxDisplacement and walks right.
-                            IntPrt2 = (j + 1) * n - this.i_maxDisplacement * 3 - 3;
+                            // IntPrt2 starts maxDisplacement pixels in from the last pixel of the
+                            // row, not from the padding, and walks left, 3 bytes per step. IntPrt1
+                            // starts at column maxDisplacement and walks right.
+                            IntPrt2 = j * n + (DepthMap.Width - 1 - this.i_maxDisplacement) * 3;
                             IntPrt1 = j * n + this.i_maxDisplacement * 3;
                             int i;
                             // The margin of maxDisplacement pixels on each side keeps the shifted
@@ -379,7 +379,7 @@ namespace _3DImageGenerator
                         for (j = 0; j <= DepthMap.Height - 1; j++)
                         {
                             IntPrt1 = j * n + this.i_maxDisplacement * 3;
-                            IntPrt2 = (j + 1) * n - this.i_maxDisplacement * 3 - 3;
+                            IntPrt2 = j * n + (DepthMap.Width - 1 - this.i_maxDisplacement) * 3;
                             int i;
                             for (i = this.i_maxDisplacement; i <= DepthMap.Width - 1 - this.i_maxDisplacement; i++)
                             {
@@ -503,11 +503,13 @@ namespace _3DImageGenerator
             {
                 // Null when no stereo pair has been generated. Save then throws and the method
                 // returns false.
-                Bitmap bmpSbS = this.Stereoscopic_SideBySide;
-                ImageCodecInfo ImageCodecInfo = GetEncoderInfo(ImageFormat.Jpeg);
-                EncoderParameters EncoderParameters = new EncoderParameters(1);
-                EncoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)Q);
-                bmpSbS.Save(Filename, ImageCodecInfo, EncoderParameters);
+                using (Bitmap bmpSbS = this.Stereoscopic_SideBySide)
+                {
+                    ImageCodecInfo ImageCodecInfo = GetEncoderInfo(ImageFormat.Jpeg);
+                    EncoderParameters EncoderParameters = new EncoderParameters(1);
+                    EncoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)Q);
+                    bmpSbS.Save(Filename, ImageCodecInfo, EncoderParameters);
+                }
                 return true;
             }
             catch (Exception)
@@ -581,9 +583,11 @@ namespace _3DImageGenerator
                     // The left view is drawn at x = 0 and the right view at half the doubled
                     // width, which is exactly L.Width. Both channels have the source size.
                     Bitmap b = new Bitmap(L.Width * 2, L.Height);
-                    Graphics g = Graphics.FromImage(b);
-                    g.DrawImage(L, new Point(0, 0));
-                    g.DrawImage(R, new Point((int)Math.Round(b.Width / 2.0), 0));
+                    using (Graphics g = Graphics.FromImage(b))
+                    {
+                        g.DrawImage(L, new Point(0, 0));
+                        g.DrawImage(R, new Point((int)Math.Round(b.Width / 2.0), 0));
+                    }
                     return b;
                 }
                 catch (Exception)

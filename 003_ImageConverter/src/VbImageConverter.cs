@@ -46,9 +46,10 @@ namespace ImageConverter
 
         private List<CharSetGeneratorType> GetNeededGenerators(string inputDirectory, params CharSetGeneratorType[] allowedGenerators)
         {
-            // Subfolders are searched only when OneBigCharset is allowed, because that generator
-            // gathers images from the whole tree. The other generators read the top folder alone.
-            var includeSubdirectories = allowedGenerators.Contains(CharSetGeneratorType.OneBigCharset);
+            // Subfolders are searched only when OneBigCharset is allowed, which includes no allowed
+            // types given, because that generator gathers images from the whole tree. The other
+            // generators read the top folder alone.
+            var includeSubdirectories = allowedGenerators.Length == 0 || allowedGenerators.Contains(CharSetGeneratorType.OneBigCharset);
             var filesInInputDirectory = _imageLocater.LocateInDirectory(inputDirectory, includeSubdirectories);
 
             // Distinct keeps each generator to one run even when many images share its type.

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace VbCommon.Discovery
 {
@@ -32,7 +33,8 @@ namespace VbCommon.Discovery
         public string GetGeneratedOutputDirectory(string projectPath, string inputDirectory)
         {
             string resourceDirectory = System.IO.Path.Combine(projectPath, ResourceDirectoryName);
-            var remainder= inputDirectory.Replace(resourceDirectory, "").Trim(new char[] { '\\', '/' });
+            // Paths match regardless of letter case, as they do on Windows.
+            var remainder= Regex.Replace(inputDirectory, Regex.Escape(resourceDirectory), "", RegexOptions.IgnoreCase).Trim(new char[] { '\\', '/' });
             
             return System.IO.Path.Combine(projectPath, GeneratedDirectoryName, remainder);
         }

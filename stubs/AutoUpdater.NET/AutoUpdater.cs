@@ -40,7 +40,7 @@ namespace AutoUpdaterDotNET
         }
 
         /// <summary>
-        /// A feed that cannot be read or parsed reports no update.
+        /// A feed that cannot be read or parsed reports no update, with the failure in Error.
         /// </summary>
         private static UpdateInfoEventArgs CheckForUpdate(string appCast)
         {
@@ -59,8 +59,9 @@ namespace AutoUpdaterDotNET
                 args.DownloadURL = item.Element("url").Value.Trim();
                 args.IsUpdateAvailable = args.CurrentVersion > installed;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                args.Error = e;
                 args.IsUpdateAvailable = false;
             }
 
@@ -86,6 +87,7 @@ namespace AutoUpdaterDotNET
         public bool IsUpdateAvailable { get; set; }
         public Version CurrentVersion { get; set; }
         public Version InstalledVersion { get; set; }
+        public Exception Error { get; set; }
         internal string DownloadURL { get; set; }
     }
 }

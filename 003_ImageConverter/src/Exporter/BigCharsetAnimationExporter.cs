@@ -57,7 +57,7 @@ namespace ImageConverter.Exporter
             data += $"void {GetHandleFrameFunction(name, isSbsImage)}{{\n";
 
             // Holds the start tick of each frame. With delays 3 and 2, frames start at 0 and 3,
-            // and the counter wraps after reaching 5, so one cycle takes 6 calls.
+            // and the counter wraps after reaching 4, so one cycle takes 5 calls.
             int counter = 0;
             for (int i = 0; i < namedImageFrames.Count; i++)
             {
@@ -78,7 +78,7 @@ namespace ImageConverter.Exporter
                 counter += currentFrame.Value.Delay.HasValue ? currentFrame.Value.Delay.GetValueOrDefault() : 1;
             }
 
-            data += $"\tif({name}_counter!={counter}){{\n";
+            data += $"\tif({name}_counter!={System.Math.Max(counter - 1, 0)}){{\n";
             data += "\t\t" + $"{name}_counter++;\n";
             data += "\t" + "} else {\n";
             data += "\t\t" + $"{name}_counter=0;\n";

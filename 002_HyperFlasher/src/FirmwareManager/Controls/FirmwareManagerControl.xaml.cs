@@ -203,9 +203,9 @@ namespace HyperFlasher.FirmwareManager.Controls
                 if (Path.GetExtension(openFileDialog.FileName) == ".zip")
                 {
                     // The folder is emptied first because ZipFile.ExtractToDirectory throws when a
-                    // target file already exists.
+                    // target file already exists; the extraction goes into that same folder.
                     FileUtil.EnsureEmptyDirectoryExists("tempFirmware");
-                    var directoryName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "tempFirmware");
+                    var directoryName = Path.GetFullPath("tempFirmware");
                     System.IO.Compression.ZipFile.ExtractToDirectory(openFileDialog.FileName, directoryName);
                     // Only top-level files are searched, and the first .hex found is used. Null if
                     // there is none.
@@ -307,6 +307,12 @@ namespace HyperFlasher.FirmwareManager.Controls
             {
                 UpdateFirmware(_manualFirmwareFilePath);
             }
+            else
+            {
+                // The chosen file is gone: the run ends as a failed flash and the UI is unlocked.
+                SetFirmwareUpdateState(FirmwareUpdateState.FlashFailed);
+                UnlockUi();
+            }
         }
 
         private void CheckOnlineVersion()
@@ -336,7 +342,7 @@ namespace HyperFlasher.FirmwareManager.Controls
         {
             SetFirmwareUpdateState(FirmwareUpdateState.NewerVersionFoundOnline);
 
-            if (_firmwareUpdateMode == FirmwareUpdateMode.Update)
+            if (_firmwareUpdateMode == FirmwareUpdateMode.Update || _firmwareUpdateMode == FirmwareUpdateMode.UpdateAnyway)
             {
                 DownloadNewVersion();
             }

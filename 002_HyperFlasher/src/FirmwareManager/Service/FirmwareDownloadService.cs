@@ -91,7 +91,8 @@ namespace HyperFlasher.FirmwareManager.Service
 			{
 				if (e.Error == null)
 				{
-					var extractPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tempFirmware");
+					// The folder that GetLatestFirmwareVersion emptied, where the zip was downloaded.
+					var extractPath = Path.GetFullPath("tempFirmware");
 					ZipFile.ExtractToDirectory(_targetFilePath, extractPath);
 					var firmwareFilePath = Directory.GetFiles(extractPath).FirstOrDefault(x => Path.GetExtension(x) == ".hex");
 

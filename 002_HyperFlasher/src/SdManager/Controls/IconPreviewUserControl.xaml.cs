@@ -110,13 +110,14 @@ namespace HyperFlasher.SdManager.Controls
         {
             if (previewBitmap != null)
             {
-                // The path is relative to the process working directory, not the executable's
-                // folder.
-                var frameBitmap = new DrawingBitmap(@"Resources/Images/Frame.bmp");
-                frameBitmap = ImageUtil.ResizeBitmap(frameBitmap, 346, 325);
-                var frameCanvasBitmap = new DrawingBitmap(frameBitmap.Width, frameBitmap.Height);
-                var labelWithPreviewImageBitmap = ImageUtil.Superimpose(frameCanvasBitmap, previewBitmap, 56, 52);
-                return ImageUtil.SuperimposeTransparent(labelWithPreviewImageBitmap, frameBitmap, 0, 0);
+                // The path is relative to the executable's folder, whatever the working directory.
+                using (var loadedFrameBitmap = new DrawingBitmap(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources/Images/Frame.bmp")))
+                using (var frameBitmap = ImageUtil.ResizeBitmap(loadedFrameBitmap, 346, 325))
+                using (var frameCanvasBitmap = new DrawingBitmap(frameBitmap.Width, frameBitmap.Height))
+                using (var labelWithPreviewImageBitmap = ImageUtil.Superimpose(frameCanvasBitmap, previewBitmap, 56, 52))
+                {
+                    return ImageUtil.SuperimposeTransparent(labelWithPreviewImageBitmap, frameBitmap, 0, 0);
+                }
             }
 
             return null;

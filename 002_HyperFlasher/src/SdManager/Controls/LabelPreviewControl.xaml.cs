@@ -65,10 +65,12 @@ public partial class LabelPreviewControl : UserControl
         {
             Visibility = Visibility.Visible;
 
-            var bitmap = _binaryLabelToBitmapConverter.ConvertToBitmap(labelBytes);
-            var framedBitmap = AddFrame(bitmap);
-            var bitmapImage = framedBitmap.GetBitmapImageFromBitmap();
-            ImageLabelPreview.Source = bitmapImage;
+            using (var bitmap = _binaryLabelToBitmapConverter.ConvertToBitmap(labelBytes))
+            using (var framedBitmap = AddFrame(bitmap))
+            {
+                var bitmapImage = framedBitmap.GetBitmapImageFromBitmap();
+                ImageLabelPreview.Source = bitmapImage;
+            }
         }
     }
 
@@ -101,12 +103,14 @@ public partial class LabelPreviewControl : UserControl
     {
         if (previewBitmap != null)
         {
-            // The path is relative to the working directory, not the executable.
-            var labelFrameBitmap = new Bitmap("Resources/Images/Frame.bmp");
-            labelFrameBitmap = labelFrameBitmap.ResizeBitmap(346, 325);
-            var background = new Bitmap(labelFrameBitmap.Width, labelFrameBitmap.Height);
-            var superimposeBitmap = background.Superimpose(previewBitmap, 56, 52);
-            return superimposeBitmap.SuperimposeTransparent(labelFrameBitmap, 0,0);
+            // The path is relative to the executable's folder, whatever the working directory.
+            using (var loadedFrameBitmap = new Bitmap(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/Images/Frame.bmp")))
+            using (var labelFrameBitmap = loadedFrameBitmap.ResizeBitmap(346, 325))
+            using (var background = new Bitmap(labelFrameBitmap.Width, labelFrameBitmap.Height))
+            using (var superimposeBitmap = background.Superimpose(previewBitmap, 56, 52))
+            {
+                return superimposeBitmap.SuperimposeTransparent(labelFrameBitmap, 0,0);
+            }
         }
 
         return null;

@@ -363,8 +363,10 @@ namespace HyperFlasher.SdManager.Controls
         private void ButtonFormatSdCard_OnClick(object sender, RoutedEventArgs e)
         {
             // Stays disabled until the formatter calls HandleFormattingDone or
-            // HandleFormattingCanceled.
+            // HandleFormattingCanceled, and so does the drive choice, so the card being formatted
+            // stays the current one.
             ButtonFormatSdCard.IsEnabled = false;
+            ComboBoxSdCards.IsEnabled = false;
             FormatSpinner.IsEnabled = true;
             _fat32FormatService.FormatDrive(_currentDriveInfo);
         }
@@ -375,6 +377,7 @@ namespace HyperFlasher.SdManager.Controls
             // again before the automatic setup.
             RefreshDriveInfo();
             ButtonFormatSdCard.IsEnabled = true;
+            ComboBoxSdCards.IsEnabled = true;
             FormatSpinner.IsEnabled = false;
             ExecuteInitialSdCardSetup();
         }
@@ -383,6 +386,7 @@ namespace HyperFlasher.SdManager.Controls
         {
             RefreshDriveInfo();
             ButtonFormatSdCard.IsEnabled = true;
+            ComboBoxSdCards.IsEnabled = true;
             FormatSpinner.IsEnabled = false;
         }
 

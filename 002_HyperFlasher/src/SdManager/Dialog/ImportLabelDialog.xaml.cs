@@ -104,8 +104,10 @@ public partial class ImportLabelDialog
 
     private BitmapImage GetConvertedBitmapImage(Bitmap image)
     {
-        var convertedBitmap = ConvertBitmap(image);
-        return ImageUtil.GetBitmapImageFromBitmap(convertedBitmap);
+        using (var convertedBitmap = ConvertBitmap(image))
+        {
+            return ImageUtil.GetBitmapImageFromBitmap(convertedBitmap);
+        }
     }
 
     private Bitmap ConvertBitmap(Bitmap image)
@@ -118,9 +120,11 @@ public partial class ImportLabelDialog
     {
         if (image != null)
         {
-            var convertedImage = ConvertedToFourColorsBitmap(image);
-            var bytes = _bitmapLabelToBinaryConverter.ConvertToBytes(convertedImage);
-            return bytes;
+            using (var convertedImage = ConvertedToFourColorsBitmap(image))
+            {
+                var bytes = _bitmapLabelToBinaryConverter.ConvertToBytes(convertedImage);
+                return bytes;
+            }
         }
 
         return null;

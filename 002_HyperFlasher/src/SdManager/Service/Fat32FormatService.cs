@@ -114,6 +114,10 @@ namespace HyperFlasher.SdManager.Service
         /// </summary>
         private void Process_Exited(object sender, EventArgs e)
         {
+            // Waits for the last output lines before the process and its pipes are released.
+            var formatProcess = (Process)sender;
+            formatProcess.WaitForExit();
+            formatProcess.Dispose();
             LogText("Formatting done");
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using ImageConverter.Converter.ImageConverters.Result;
 using Microsoft.Win32;
@@ -90,14 +91,17 @@ namespace ImageConverter.Converter.ImageConverters
         private void StartGifGenerator(string tempDirectory, ImageFrame[] frames, string inputName,
             string outputName)
         {
-            Process process = new Process();
-            process.StartInfo = CreateStartInfo(tempDirectory, frames, inputName, outputName);
-            process.Start();
-            // ReadToEnd returns only when gifsicle closes the stream, so these reads wait for its
-            // output before WaitForExit.
-            PrintProcessOutput(process);
-            PrintProcessErrors(process);
-            process.WaitForExit();
+            using (Process process = new Process())
+            {
+                process.StartInfo = CreateStartInfo(tempDirectory, frames, inputName, outputName);
+                process.Start();
+                // ReadToEnd returns only when gifsicle closes the stream. The errors are read at the
+                // same time, so a full error pipe cannot stall gifsicle while its output is read.
+                Task<string> errors = process.StandardError.ReadToEndAsync();
+                PrintProcessOutput(process);
+                PrintProcessErrors(errors.Result);
+                process.WaitForExit();
+            }
         }
 
         string CreateGifGenerationParams(ImageFrame[] frames, string inputName, string outputName)
@@ -119,9 +123,8 @@ namespace ImageConverter.Converter.ImageConverters
             return $"{name}{frame.Index}.gif";
         }
 
-        private static void PrintProcessErrors(Process process)
+        private static void PrintProcessErrors(string errors)
         {
-            string errors = process.StandardError.ReadToEnd();
             if (!string.IsNullOrWhiteSpace(errors))
             {
                 Console.WriteLine(errors);

@@ -36,8 +36,9 @@ namespace ImageConverter.Converter.ImageConverters {
             g.DrawImage(original, new Rectangle(0, 0, original.Width, original.Height),
                 0, 0, original.Width, original.Height, GraphicsUnit.Pixel, attributes);
 
-            //dispose the Graphics object
+            //dispose the Graphics object and the attributes
             g.Dispose();
+            attributes.Dispose();
             return newBitmap;
         }
     }

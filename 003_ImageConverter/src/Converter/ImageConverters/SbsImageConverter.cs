@@ -23,6 +23,8 @@ namespace ImageConverter.Converter.ImageConverters {
 
                 var convertedBitmap = ConvertToSbs(conversionResult.ConvertedBitmap, depthMap, conversionConfig.SbsConversionConfig);
                 AddResult(conversionResult, depthMap, convertedBitmap, sourceFrame);
+                // A depth map that made no side-by-side image is not kept as a step.
+                if (convertedBitmap == null) depthMap?.Dispose();
             }
 
             return conversionResult;
@@ -65,14 +67,15 @@ namespace ImageConverter.Converter.ImageConverters {
             if (source != null && depthMap != null) {
                 try {
                     // Some conversions throw exception (trans_gif.gif)
-                    var source24BppBitmap = ImageUtil.Create24BppBitmap(source.Bitmap);
-                    var c3dGenerator = new c_3DGenerator {
-                        Smoothing = sbsConversionConfig.Smoothing,
-                        MaxPixelDisplacement = sbsConversionConfig.Depth,
-                        SwapRightLeft = sbsConversionConfig.SwapRightLeft,
-                    };
-                    c3dGenerator.GenerateStereoscopic(source24BppBitmap, depthMap);
-                    bitmap = c3dGenerator.Stereoscopic_SideBySide;
+                    using (var source24BppBitmap = ImageUtil.Create24BppBitmap(source.Bitmap)) {
+                        var c3dGenerator = new c_3DGenerator {
+                            Smoothing = sbsConversionConfig.Smoothing,
+                            MaxPixelDisplacement = sbsConversionConfig.Depth,
+                            SwapRightLeft = sbsConversionConfig.SwapRightLeft,
+                        };
+                        c3dGenerator.GenerateStereoscopic(source24BppBitmap, depthMap);
+                        bitmap = c3dGenerator.Stereoscopic_SideBySide;
+                    }
                 } catch (ArgumentException) {
                 } catch (AccessViolationException) {
                 }

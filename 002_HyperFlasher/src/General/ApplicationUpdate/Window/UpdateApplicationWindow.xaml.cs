@@ -71,7 +71,14 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
 
         private void AutoUpdater_CheckForUpdateEvent(UpdateInfoEventArgs args)
         {
-            if (args.IsUpdateAvailable)
+            // The event is static; this window's handler answers one check only.
+            AutoUpdater.CheckForUpdateEvent -= AutoUpdater_CheckForUpdateEvent;
+            if (args.Error != null)
+            {
+                UpdateSpinner.IsEnabled = false;
+                TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_UpdateFailed;
+            }
+            else if (args.IsUpdateAvailable)
             {
                 EnableUpdate(args);
             }
@@ -123,10 +130,17 @@ namespace HyperFlasher.General.ApplicationUpdate.Window
                 {
                     Application.Current.Shutdown();
                 }
+                else
+                {
+                    // A cancelled download offers the update again.
+                    EnableUpdate(_updateArgs);
+                }
             }
             catch (Exception)
             {
-                // A failed download or install start only sets this status text.
+                // A failed download or install start shows the failure and lets the user retry.
+                UpdateSpinner.IsEnabled = false;
+                ButtonUpdateApplication.IsEnabled = true;
                 TextBlockStatus.Text = Properties.Resources.Text_Status + Properties.Resources.Text_UpdateFailed;
             }
         }
