@@ -1,3 +1,4 @@
+using ImageConverter.Base;
 using ImageConverter.Configuration;
 using ImageConverter.Converter.ImageConverters;
 using ImageConverter.Converter.ImageConverters.Result;
@@ -52,7 +53,7 @@ namespace ImageConverter.Generators
                 {
                     // The file name is the same on every pass, so it could be taken once per path.
                     var fileName = Path.GetFileNameWithoutExtension(path);
-                    var exportName = FileUtil.GetExportName(fileName, "bgmap", bitmap.Index);
+                    var exportName = FileUtil.GetExportName(fileName, Constants.BgMapPrefix, bitmap.Index);
                     namedImageFrames.Add(exportName, bitmap);
                 }
             }

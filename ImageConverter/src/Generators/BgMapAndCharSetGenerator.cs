@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using ImageConverter.Base;
 using ImageConverter.Configuration;
 using ImageConverter.Converter.CharSetConverters;
 using ImageConverter.Converter.ImageConverters;
@@ -48,7 +49,7 @@ namespace ImageConverter.Generators
             // GetFileName returns the last folder name only when the path has no trailing
             // separator. With a trailing separator it returns an empty string.
             var subdirectoryName = Path.GetFileName(inputDirectory);
-            var exportName = FileUtil.GetExportName(subdirectoryName, "charset");
+            var exportName = FileUtil.GetExportName(subdirectoryName, Constants.CharSetPrefix);
             var charSet = _charSetBgMapConverter.Convert(imageFrame, exportName);
             // Passing true adds the C functions that load the charset together with its maps.
             _charSetExporter.Export(charSet, outputDirectory, true);

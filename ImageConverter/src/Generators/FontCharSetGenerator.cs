@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using ImageConverter.Base;
 using ImageConverter.Configuration;
 using ImageConverter.Converter.CharSetConverters;
 using ImageConverter.Converter.ImageConverters;
@@ -34,7 +35,7 @@ namespace ImageConverter.Generators
             var imageFrames = GetRedscaleImageFrames(path, imageConfig);
             // The source file name becomes the exported symbol name, which prefixes every C
             // identifier in the header and source files.
-            string name = FileUtil.GetExportName(Path.GetFileNameWithoutExtension(path), "charset");
+            string name = FileUtil.GetExportName(Path.GetFileNameWithoutExtension(path), Constants.CharSetPrefix);
             // Only the first frame is used, so a font picture with several frames contributes just
             // its first one to the character set.
             Bitmap bitmap = imageFrames[0].Bitmap;

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using ImageConverter.Base;
 using ImageConverter.Configuration;
 using ImageConverter.Converter.CharSetConverters;
 using ImageConverter.Converter.ImageConverters;
@@ -49,7 +50,7 @@ namespace ImageConverter.Generators
                 var fileName = Path.GetFileNameWithoutExtension(path);
                 // The frame index is part of the name, so the frames of one file get separate
                 // output files.
-                var exportName = FileUtil.GetExportName(fileName, "charset", bitmap.Index);
+                var exportName = FileUtil.GetExportName(fileName, Constants.CharSetPrefix, bitmap.Index);
                 var charSet = _simpleCharSetConverter.Convert(bitmap.Bitmap, exportName);
 
                 _charSetExporter.Export(charSet, outputDirectory);

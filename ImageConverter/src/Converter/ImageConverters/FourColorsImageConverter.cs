@@ -118,13 +118,13 @@ namespace ImageConverter.Converter.ImageConverters {
         private static Color GetRedValueByIndex(int index) {
             var value = 0;
             if (index == 0) {
-                value = 0;
+                value = ImageConverterConstants.Black;
             } else if (index == 1) {
-                value = 85;
+                value = ImageConverterConstants.Red1;
             } else if (index == 2) {
-                value = 170;
+                value = ImageConverterConstants.Red2;
             } else if (index == 3) {
-                value = 255;
+                value = ImageConverterConstants.Red3;
             }
 
             var color = Color.FromArgb(255, value, 0, 0);
