@@ -110,7 +110,7 @@ namespace ImageConverter.Exporter
         private static string GetLoadToBgMapMethod(CharSetWithBgMaps charSet)
         {
             var data = "void img_load_" + charSet.Name + "_ToBgMap(";
-            data += GetBgMapParamters(charSet.BgMaps);
+            data += GetBgMapParameters(charSet.BgMaps);
             data += ")";
             return data;
         }
@@ -118,7 +118,7 @@ namespace ImageConverter.Exporter
         private static string GetLoadToBgMapAndWorldMethod(CharSetWithBgMaps charSet)
         {
             var data = "void img_load_" + charSet.Name + "_ToWorld(";
-            data += GetBgMapAndWorldParamters(charSet.BgMaps);
+            data += GetBgMapAndWorldParameters(charSet.BgMaps);
             data += ")";
             return data;
         }
@@ -127,7 +127,7 @@ namespace ImageConverter.Exporter
         /// Gives two u8 parameters per map, in the order of BgMaps. For maps a and b the result is
         /// "u8 a_bgMap, u8 a_world, u8 b_bgMap, u8 b_world".
         /// </summary>
-        private static string GetBgMapAndWorldParamters(IList<BgMap> bgMaps)
+        private static string GetBgMapAndWorldParameters(IList<BgMap> bgMaps)
         {
             var variables = bgMaps.Select(x => "u8 " + x.Name + "_bgMap, u8 " + x.Name + "_world").ToList();
             return string.Join(", ", variables);
@@ -136,7 +136,7 @@ namespace ImageConverter.Exporter
         /// <summary>
         /// With no maps this is empty, and the C signature becomes "()".
         /// </summary>
-        private static string GetBgMapParamters(IList<BgMap> bgMaps)
+        private static string GetBgMapParameters(IList<BgMap> bgMaps)
         {
             var variables = bgMaps.Select(x => "u8 " + x.Name + "_bgMap").ToList();
             return string.Join(", ", variables);

@@ -4,6 +4,6 @@ namespace HyperFlasher.Common.Handler
 {
     public interface IFlashStateChangedHandler
     {
-        void OnFlashSateChanged(FirmwareUpdateState updateState);
+        void OnFlashStateChanged(FirmwareUpdateState updateState);
     }
 }

@@ -257,7 +257,7 @@ namespace HyperFlasher.FirmwareManager.Controls
             _hyperFlashDiscoveryService.StartDiscovery();
         }
 
-        public void OnFlashSateChanged(FirmwareUpdateState updateState)
+        public void OnFlashStateChanged(FirmwareUpdateState updateState)
         {
             // Service callbacks may come from a worker thread, so UI work is posted to the
             // dispatcher. The status is shown before the buttons are unlocked.

@@ -81,7 +81,7 @@ namespace HyperFlasher.SdManager.Controls
             if (game == null || driveInfo == null) return;
 
             var iconBytes = _sdCardService.LoadDefaultIconBytes(driveInfo);
-            var selectIconItemViewModel = CreateSelectLabelItemViewModel(iconBytes);
+            var selectIconItemViewModel = CreateSelectIconItemViewModel(iconBytes);
             ListViewIcons.Items.Add(selectIconItemViewModel);
         }
 
@@ -92,11 +92,11 @@ namespace HyperFlasher.SdManager.Controls
             // Each entry is matched to its icon only through GetIdentifier on the bytes, so
             // duplicate icons show twice but compare equal.
             var iconBytes = _gameLibraryService.GetIcons(game.IconIds);
-            var selectIconItemViewModelList = iconBytes.Select(CreateSelectLabelItemViewModel).ToList();
+            var selectIconItemViewModelList = iconBytes.Select(CreateSelectIconItemViewModel).ToList();
             selectIconItemViewModelList.ForEach(x => { ListViewIcons.Items.Add(x); });
         }
 
-        private SelectIconItemViewModel CreateSelectLabelItemViewModel(byte[] iconBytes)
+        private SelectIconItemViewModel CreateSelectIconItemViewModel(byte[] iconBytes)
         {
             var bitmap = _binaryIconToBitmapConverter.ConvertToBitmap(iconBytes);
             var bitmapImage = ImageUtil.GetBitmapImageFromBitmap(bitmap);
@@ -144,7 +144,7 @@ namespace HyperFlasher.SdManager.Controls
                 // "Use". It stays hidden when the selection is already the card's icon.
                 if (currentIconIdentifier != selectedItemIdentifier)
                 {
-                    SetUsIconButtonVisibility(ListViewIcons.SelectedItem, Visibility.Visible);
+                    SetUseIconButtonVisibility(ListViewIcons.SelectedItem, Visibility.Visible);
                 }
             }
         }
@@ -153,11 +153,11 @@ namespace HyperFlasher.SdManager.Controls
         {
             foreach (var item in ListViewIcons.Items)
             {
-                SetUsIconButtonVisibility(item, Visibility.Collapsed);
+                SetUseIconButtonVisibility(item, Visibility.Collapsed);
             }
         }
 
-        private static void SetUsIconButtonVisibility(object item, Visibility visibility)
+        private static void SetUseIconButtonVisibility(object item, Visibility visibility)
         {
             if (item is SelectIconItemViewModel selectedItem)
             {
