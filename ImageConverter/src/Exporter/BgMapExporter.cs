@@ -82,9 +82,7 @@ namespace ImageConverter.Exporter
 
         private string GetBgMapData(BgMap bgMap)
         {
-            string name = bgMap.Name;
-            ushort[] binaryData = bgMap.Data;
-            return ExportUtil.GetBinaryData(name, binaryData);
+            return ExportUtil.GetBinaryData(bgMap.Name, bgMap.Data);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace ImageConverter.Exporter
         public static string AddGuard(string name, string data)
         {
             // Every image header passes "IMG" as the guard prefix.
-            return HeaderFileUtil.AddGuard(name, $"IMG", data);
+            return HeaderFileUtil.AddGuard(name, "IMG", data);
         }
 
 

@@ -65,7 +65,7 @@ namespace HyperFlasher.Common.Window
 
             var color = GetColorForText(text, logType);
 
-            range.ApplyPropertyValue(TextElement.ForegroundProperty, (color));
+            range.ApplyPropertyValue(TextElement.ForegroundProperty, color);
 
             RichTextBoxOutput.ScrollToEnd();
         }

@@ -9,7 +9,7 @@ namespace HyperFlasher.Config.Service
     /// </summary>
     public class ConfigurationService
     {
-        private readonly global::HyperFlasher.Config.Repository.UsbConnectionRepository _usbConnectionRepository;
+        private readonly UsbConnectionRepository _usbConnectionRepository;
 
         public ConfigurationService()
         {

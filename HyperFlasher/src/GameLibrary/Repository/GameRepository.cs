@@ -12,27 +12,27 @@ namespace HyperFlasher.GameLibrary.Repository
     /// </summary>
     class GameRepository
     {
-        private readonly GameLibraryClient<Model.Game> _gameLibraryClient;
+        private readonly GameLibraryClient<Game> _gameLibraryClient;
 
         private const string GamesPath = "games";
 
         public GameRepository()
         {
-            _gameLibraryClient = new GameLibraryClient<Model.Game>();
+            _gameLibraryClient = new GameLibraryClient<Game>();
         }
 
-        public IList<Model.Game> GetAllGames()
+        public IList<Game> GetAllGames()
         {
             return _gameLibraryClient.GetList(GamesPath);
         }
 
-        public Model.Game GetGame(string id)
+        public Game GetGame(string id)
         {
             // Reads the whole list on every call; the first entry with a matching id wins.
             return GetAllGames().FirstOrDefault(x => x.Id == id);
         }
 
-        public Model.Game AddOrUpdateGame(Model.Game game)
+        public Game AddOrUpdateGame(Game game)
         {
             return _gameLibraryClient.AddOrUpdateEntry(GamesPath, game);
         }

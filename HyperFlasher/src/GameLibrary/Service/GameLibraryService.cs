@@ -204,7 +204,7 @@ namespace HyperFlasher.GameLibrary.Service
             AddIconToGame(gameId, icon);
         }
 
-        private void AddIconToGame(string gameId, Model.Icon icon)
+        private void AddIconToGame(string gameId, Icon icon)
         {
             // GetGameById returns null for an unknown id, which makes the next line throw.
             var game = GetGameById(gameId);
@@ -221,9 +221,9 @@ namespace HyperFlasher.GameLibrary.Service
             }
         }
 
-        private Model.Icon AddIconEntry(byte[] iconBytes, string iconFileName)
+        private Icon AddIconEntry(byte[] iconBytes, string iconFileName)
         {
-            var icon = new Model.Icon()
+            var icon = new Icon()
             {
                 Id = iconBytes.GetIdentifier(),
                 FileName = iconFileName

@@ -80,7 +80,6 @@ internal class BinaryIconToBitmapConverter
     private Bitmap CreateEmptyBitmap(bool isLongIcon)
     {
         var width = isLongIcon ? 160 : 16;
-        var bitmap = new Bitmap(width, 16);
-        return bitmap;
+        return new Bitmap(width, 16);
     }
 }

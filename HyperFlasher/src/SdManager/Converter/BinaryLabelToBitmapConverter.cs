@@ -53,16 +53,14 @@ namespace HyperFlasher.SdManager.Converter
             var bit1Position = colorPosition * 2;
             var bit2Position = bit1Position + 1;
             var colorValueByte = GetColorValueByte(byteValue, bit2Position, bit1Position);
-            var color = GetColorByValueByte(colorValueByte);
-            return color;
+            return GetColorByValueByte(colorValueByte);
         }
 
         private byte GetColorValueByte(byte byteValue, int bit2Position, int bit1Position)
         {
             var bit1Value = GetBit(byteValue, bit1Position);
             var bit2Value = GetBit(byteValue, bit2Position);
-            var result = (byte)((bit2Value << 1) | bit1Value);
-            return result;
+            return (byte)((bit2Value << 1) | bit1Value);
         }
 
         private byte GetBit(byte byteValue, int bitPosition)

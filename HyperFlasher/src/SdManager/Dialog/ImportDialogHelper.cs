@@ -48,8 +48,7 @@ public class ImportDialogHelper
     {
         var tempFilePath = GetTempFilePath(filePath);
         File.Copy(filePath, tempFilePath);
-        var bitmap = new Bitmap(tempFilePath);
-        return bitmap;
+        return new Bitmap(tempFilePath);
     }
         
     private string GetTempFilePath(string filePath)

@@ -123,8 +123,7 @@ public partial class ImportIconDialog
     {
         if (image != null)
         {
-            var bytes = _bitmapIconToBinaryConverter.ConvertToBytes(image);
-            return bytes;
+            return _bitmapIconToBinaryConverter.ConvertToBytes(image);
         }
 
         return null;

@@ -122,8 +122,7 @@ public partial class ImportLabelDialog
         {
             using (var convertedImage = ConvertedToFourColorsBitmap(image))
             {
-                var bytes = _bitmapLabelToBinaryConverter.ConvertToBytes(convertedImage);
-                return bytes;
+                return _bitmapLabelToBinaryConverter.ConvertToBytes(convertedImage);
             }
         }
 
@@ -142,8 +141,7 @@ public partial class ImportLabelDialog
         };
         var result = _imageConverter.Convert(bitmap, conversionConfig);
         // Only the first result of the conversion is used.
-        var convertedBitmap = result[0].ConvertedBitmap.Bitmap;
-        return convertedBitmap;
+        return result[0].ConvertedBitmap.Bitmap;
     }
 
     /// <summary>

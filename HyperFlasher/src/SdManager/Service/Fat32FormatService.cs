@@ -79,7 +79,7 @@ namespace HyperFlasher.SdManager.Service
 
         private static ProcessStartInfo GetProcessStartInfo(DriveInfo driveInfo)
         {
-            var processStartInfo = new ProcessStartInfo
+            return new ProcessStartInfo
             {
                 FileName = @"C:\Windows\System32\format.com",
                 Arguments = "/fs:FAT32 /v:HYPERFLASH /q " + driveInfo.Name.Remove(2),
@@ -90,7 +90,6 @@ namespace HyperFlasher.SdManager.Service
                 RedirectStandardInput = true,
                 RedirectStandardError = true
             };
-            return processStartInfo;
         }
 
         private void StartProcess(ProcessStartInfo startInfo)

@@ -26,7 +26,7 @@ namespace HyperFlasher.SdManager.Service
 
         public byte[] GetIconFromFileDialog()
         {
-            var openFileDialog = new OpenFileDialog() { Multiselect = false, Filter = $"Icon files (*.icon)|*.icon" };
+            var openFileDialog = new OpenFileDialog() { Multiselect = false, Filter = "Icon files (*.icon)|*.icon" };
             var dialogResult = openFileDialog.ShowDialog();
 
             if (dialogResult == true && File.Exists(openFileDialog.FileName))

@@ -362,7 +362,7 @@ namespace HyperFlasher.SdManager.Service
             UpdatePaddingFile(driveInfo, paddingConfig);
         }
 
-        private static void UpdatePaddingFile(DriveInfo driveInfo, System.Collections.Generic.List<string> paddingConfig)
+        private static void UpdatePaddingFile(DriveInfo driveInfo, List<string> paddingConfig)
         {
             var paddingFilePath = GetPaddingFilePath(driveInfo);
             File.WriteAllLines(paddingFilePath, paddingConfig);

@@ -142,8 +142,7 @@ namespace ImageConverter.Converter.CharSetConverters
                 position = GetPosFromCharSet(data.CharSetValues, charSetValue);
             }
 
-            TempCharPosition charPosition = new TempCharPosition(position != -1 ? charSetValue : foundValue, position, flipHorizontal, flipVertical);
-            return charPosition;
+            return new TempCharPosition(position != -1 ? charSetValue : foundValue, position, flipHorizontal, flipVertical);
         }
 
         /// <summary>

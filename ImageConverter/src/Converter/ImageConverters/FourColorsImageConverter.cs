@@ -111,8 +111,7 @@ namespace ImageConverter.Converter.ImageConverters {
         /// </summary>
         private int GetIndex(List<Color> colors, Color color, int fuzzyness) {
             var colorValue = colors.FirstOrDefault(x => IsClose(x, color, fuzzyness));
-            var index = colors.IndexOf(colorValue);
-            return index;
+            return colors.IndexOf(colorValue);
         }
 
         private static Color GetRedValueByIndex(int index) {
@@ -127,8 +126,7 @@ namespace ImageConverter.Converter.ImageConverters {
                 value = ImageConverterConstants.Red3;
             }
 
-            var color = Color.FromArgb(255, value, 0, 0);
-            return color;
+            return Color.FromArgb(255, value, 0, 0);
         }
     }
 }

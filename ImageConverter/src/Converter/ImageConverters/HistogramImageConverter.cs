@@ -61,8 +61,7 @@ namespace ImageConverter.Converter.ImageConverters {
                 }
             }
 
-            var orderByDescending = colors.OrderByDescending(a => a.Value);
-            return orderByDescending;
+            return colors.OrderByDescending(a => a.Value);
         }
 
         private Color RoundColor(Color color) {

@@ -49,9 +49,7 @@ namespace ImageConverter.Converter.ImageConverters {
             if (filepath != null) {
                 if (File.Exists(filepath))
                 {
-                    var bitmapWithoutLock = ImageUtil.GetBitmapWithoutLock(filepath);
-
-                    return bitmapWithoutLock;
+                    return ImageUtil.GetBitmapWithoutLock(filepath);
                 }
             }
             return null;
